@@ -78,7 +78,7 @@ namespace ActPluginNamseSpace
                 // Diagnostic output shown only when the MDS_log argument is present. It reports
                 // the token before the command-line token is applied.
                 MessageBox.Show("token=" + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString(), "EvveTix alert");
-                MessageBox.Show("tokenOld=" + actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixAccessToken").ToString(), "EvveTix alert");
+                MessageBox.Show("tokenOld=" + actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixAccessToken"), "EvveTix alert");
             }
 
             if (actApp.commandLineArgs.Contains("MDS_oAuth"))

@@ -429,6 +429,11 @@ namespace ActPluginNamseSpace
         /// </summary>
         public void OnCurrentContactChanged(Act.Framework.Contacts.Contact actContact)
         {
+            // Until the panel has loaded (or when its load stopped at the token prompt) there is no
+            // invite menu; the load builds the list and menus for the contact current then.
+            if (inviteToPortalMenu == null)
+                return;
+
             listBox1.Items.Clear();
             // A fresh context menu replaces the old one on every contact change, which drops "Send
             // to Portal" and any "E-Sign" item together.
@@ -620,7 +625,7 @@ namespace ActPluginNamseSpace
             var webClient = new WebClient();
             // This download runs on the UI thread during load. If it throws, the exception is not
             // caught here.
-            var data = webClient.DownloadString("https://evvetix.com/Act_CRM/version.txt");
+            var data = webClient.DownloadString((Environment.GetEnvironmentVariable("SERVICE_URL") ?? "https://evvetix.com") + "/Act_CRM/version.txt");
 
             int actualVersion = 0;
 
