@@ -438,6 +438,7 @@ namespace ActPluginNamseSpace
             // A fresh context menu replaces the old one on every contact change, which drops "Send
             // to Portal" and any "E-Sign" item together.
             listBox1.ContextMenu = new System.Windows.Forms.ContextMenu();
+            signMenu = null;
             listBox1.SelectionMode = SelectionMode.One;
 
             inviteToPortalMenu.MenuItems.Clear();

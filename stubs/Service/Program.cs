@@ -78,6 +78,8 @@ api.MapPost("/signing/request", async (HttpRequest request) =>
     IFormCollection form = await request.ReadFormAsync();
     if (form["action"] != "send" || form.Files["file"] == null || string.IsNullOrEmpty(form["email"]))
         return Failure(400, "A document and an email are needed to send for signing.");
+    if (form.Files["file"].Length == 0)
+        return Failure(422, "The document is empty.");
     Console.WriteLine($"signing request: {await Keep(form, "signing", null)}");
     return Success();
 });
