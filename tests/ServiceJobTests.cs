@@ -45,6 +45,9 @@ namespace LorviZa.Tests
         {
             using (var session = new Session("MDS_token=abc"))
             {
+                // Changes before the panel has loaded are left to its load.
+                session.MakeCurrent("Bob");
+                session.MakeCurrent("Anna");
                 session.OpenPanel();
                 MenuItem send = Session.Item(session.Documents.ContextMenu, "Send to Portal");
                 Assert.Equal(new[] { "Portal groups:", "-", "Clients" }, Session.Texts(send));

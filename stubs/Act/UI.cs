@@ -35,7 +35,7 @@ namespace Act.UI
 
     public class ActApplication
     {
-        public const string ToolsMenuUrn = "act-ui://com.act/application/menu/Tools";
+        private const string ToolsMenuUrn = "act-ui://com.act/application/menu/Tools";
 
         private readonly Dictionary<string, CommandHandler> commands = new Dictionary<string, CommandHandler>();
 
