@@ -35,6 +35,8 @@ namespace LorviZa
         {
             var caption = new Label { Text = label, AutoSize = true };
             control.Anchor = AnchorStyles.Left | AnchorStyles.Right;
+            fields.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            fields.RowStyles.Add(new RowStyle(SizeType.AutoSize));
             fields.Controls.Add(caption);
             fields.Controls.Add(control);
             if (first)
