@@ -169,7 +169,7 @@ record StoredFile(string Kind, int? PortalId, string Email, string FileName, byt
 
 class Individual
 {
-    public int? Id { get; set; }
+    public int Id { get; set; }
     public int? CompanyId { get; set; }
     public string Email { get; set; }
     public string FirstName { get; set; }
@@ -186,7 +186,7 @@ class PortalGroup
 
 class Portal
 {
-    public int? Id { get; set; }
+    public int Id { get; set; }
     public int? GroupId { get; set; }
     public string Name { get; set; }
     public List<PortalUser> Invites { get; set; } = new();
