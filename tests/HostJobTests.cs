@@ -62,11 +62,11 @@ namespace LorviZa.Tests
                 {
                     var groups = (CheckedListBox)form.Controls.Find("checkedListBoxGroups", true).Single();
                     listed = groups.Items.Cast<string>().ToArray();
-                    groups.SetItemChecked(1, true);
+                    groups.SetItemChecked(2, true);
                     return DialogResult.OK;
                 });
                 session.ClickTools(ConfigItem);
-                Assert.Equal(new[] { "Customers", "Suppliers" }, listed);
+                Assert.Equal(new[] { "Customers", "Key Customers", "Suppliers" }, listed);
                 Assert.Equal("Suppliers", session.App.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions"));
 
                 string[] saved = null;
@@ -112,6 +112,13 @@ namespace LorviZa.Tests
                 Assert.True(session.Find<Button>("buttonNewVersion").Visible);
                 Assert.Equal(new[] { "Proposal.pdf", "Drawing.dwg", "Signed contract.pdf" },
                     session.Documents.Items.Cast<object>().Select(i => session.Documents.GetItemText(i)));
+
+                // With the version server unreachable the panel still loads, without the new-version button.
+                session.StopService();
+                session.Window.LoadContactLayout();
+                session.OpenPanel();
+                Assert.False(session.Find<Button>("buttonNewVersion").Visible);
+                Assert.Equal(3, session.Documents.Items.Count);
             }
         }
 
@@ -193,8 +200,7 @@ namespace LorviZa.Tests
                     Application.DoEvents();
                     Thread.Sleep(20);
                 }
-                string file = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(ActHost.Program.DataFile)), "files/Proposal.pdf");
-                Assert.EndsWith("Dropped file: " + file, page.Text);
+                Assert.EndsWith("Dropped file: " + Session.DocumentFile("Proposal.pdf"), page.Text);
             }
         }
     }

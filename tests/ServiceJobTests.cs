@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Web.WebView2.WinForms;
@@ -16,14 +17,15 @@ namespace LorviZa.Tests
         {
             using (var session = new Session("MDS_token=abc"))
             {
-                // Suppliers: Bob is only in the second company, Carl has no email, Dora is unchanged.
-                session.App.ActFramework.Preferences.UserPreferencesDB.SetUpdateGlobalPreferences("EvveTixSyncOptions", "Suppliers");
+                // Suppliers and Key Customers, not Customers: Bob is only in the second company, Carl has no
+                // email, Dora is unchanged; the service's first contact has no email.
+                session.App.ActFramework.Preferences.UserPreferencesDB.SetUpdateGlobalPreferences("EvveTixSyncOptions", "Suppliers,Key Customers");
                 session.ClickTools(SyncItem);
-                Assert.Equal(new[] { "created contact 4 in company 1: Bob Jones <bob@example.com>" }, session.ServiceChanges(1));
+                Assert.Equal(new[] { "created contact 5 in company 1: Bob Jones <bob@example.com>" }, session.ServiceChanges(1));
 
                 session.App.ActFramework.Preferences.UserPreferencesDB.SetUpdateGlobalPreferences("EvveTixSyncOptions", "");
                 session.ClickTools(SyncItem);
-                Assert.Equal(new[] { "created contact 4 in company 1: Bob Jones <bob@example.com>", "updated contact 1: Anna Smith <Anna@Example.com>" },
+                Assert.Equal(new[] { "created contact 5 in company 1: Bob Jones <bob@example.com>", "updated contact 1: Anna Smith <Anna@Example.com>" },
                     session.ServiceChanges(2));
                 Assert.Empty(session.Messages);
             }
@@ -75,7 +77,9 @@ namespace LorviZa.Tests
                 Assert.DoesNotContain("E-Sign", Session.Texts(session.Documents.ContextMenu));
 
                 session.SelectDocument("Proposal.pdf");
-                Session.Item(session.Documents.ContextMenu, "E-Sign").PerformClick();
+                // The document is open in another application, which lets others read it.
+                using (File.OpenRead(Session.DocumentFile("Proposal.pdf")))
+                    Session.Item(session.Documents.ContextMenu, "E-Sign").PerformClick();
 
                 Assert.Equal(new[] { "signing request: Proposal.pdf (41 bytes) for anna@example.com" }, session.ServiceChanges(1));
                 Assert.Equal(new[] { "Proposal.pdf was sent for signing to anna@example.com." }, session.Messages);
@@ -117,7 +121,8 @@ namespace LorviZa.Tests
             {
                 session.OpenPanel();
                 session.SelectDocument("Proposal.pdf");
-                Session.Item(session.Documents.ContextMenu, "Send to Portal", "Clients", "Smith Project").PerformClick();
+                using (File.OpenRead(Session.DocumentFile("Proposal.pdf")))
+                    Session.Item(session.Documents.ContextMenu, "Send to Portal", "Clients", "Smith Project").PerformClick();
 
                 Assert.Equal(new[] { "uploaded to portal 100: Proposal.pdf (41 bytes) for anna@example.com" }, session.ServiceChanges(1));
                 Assert.Equal(new[] { "Proposal.pdf was uploaded successfully to portal Clients\\Smith Project." }, session.Messages);

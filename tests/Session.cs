@@ -117,6 +117,14 @@ namespace LorviZa.Tests
         public string[] HistoryDetails(string firstName) =>
             App.ActFramework.Histories.GetHistories(null, Contact(firstName), null, true).Select(h => h.Details).ToArray();
 
+        public static string DocumentFile(string name) => Path.Combine(Path.GetDirectoryName(Path.GetFullPath(ActHost.Program.DataFile)), "files", name);
+
+        public void StopService()
+        {
+            service.Kill();
+            service.WaitForExit();
+        }
+
         public static MenuItem Item(Menu menu, params string[] path)
         {
             foreach (string text in path)
@@ -149,8 +157,8 @@ namespace LorviZa.Tests
             Window.Close();
             Window.Dispose();
             answerer.Dispose();
-            service.Kill();
-            service.WaitForExit();
+            if (!service.HasExited)
+                StopService();
         }
     }
 }

@@ -230,6 +230,7 @@ namespace ActPluginNamseSpace
                 // the previous selection.
                 actApp.ActFramework.Preferences.UserPreferencesDB.SetUpdateGlobalPreferences("EvveTixSyncOptions", __form.GetSyncParameters());
             }
+            __form.Dispose();
         }
 
         private void syncContacts(string commandId)
@@ -256,10 +257,9 @@ namespace ActPluginNamseSpace
                 {
                     foreach (string cur in __lst)
                     {
-                        // A group is included when its name occurs anywhere in the stored
-                        // comma-separated options string. The match is a plain substring test, not
-                        // a comparison against each listed entry.
-                        if (__syncOptions.Contains(__gr.Name))
+                        // A group is included when its name equals one of the entries of the
+                        // stored comma-separated options string.
+                        if (cur == __gr.Name)
                         {
                             foreach (Contact __con in actApp.ActFramework.Contacts.GetContactsFromGroups(actApp.ActFramework.Groups.GetGroupAsGroupList(__gr), null))
                             {
@@ -339,7 +339,7 @@ namespace ActPluginNamseSpace
                         {
                             // Email is the match key, compared case-insensitively. The first
                             // service record with an equal address wins.
-                            if (!string.IsNullOrEmpty(cur.ValidEmailAddress) && item.Email.ToLower() == cur.ValidEmailAddress.ToLower())
+                            if (!string.IsNullOrEmpty(cur.ValidEmailAddress) && item.Email?.ToLower() == cur.ValidEmailAddress.ToLower())
                             {
                                 __isNew = false;
                                 __curCon = item;
@@ -488,7 +488,7 @@ namespace ActPluginNamseSpace
         private void RemoveMenuItems()
         {
             RemoveMenuItem(CUSTOM_MENU_URN_EvveTix_ConfigSync);
-            RemoveMainMenu(CUSTOM_MENU_URN_EvveTix_Sync);
+            RemoveMenuItem(CUSTOM_MENU_URN_EvveTix_Sync);
         }
 
         //Add an item to the Main Menu

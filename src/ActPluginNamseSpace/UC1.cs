@@ -84,7 +84,7 @@ namespace ActPluginNamseSpace
             {
                 // FileMode.Open throws when the attachment file no longer exists. The catch below
                 // shows that message, and nothing is sent or logged.
-                using (FileStream stream = new FileStream(((ListBoxItem)listBox1.SelectedItem).Data, FileMode.Open))
+                using (FileStream stream = new FileStream(((ListBoxItem)listBox1.SelectedItem).Data, FileMode.Open, FileAccess.Read))
                 {
                     var signingApi = new SigningApi();
 
@@ -156,7 +156,7 @@ namespace ActPluginNamseSpace
 
             try
             {
-                using (FileStream stream = new FileStream(((ListBoxItem)listBox1.SelectedItem).Data, FileMode.Open))
+                using (FileStream stream = new FileStream(((ListBoxItem)listBox1.SelectedItem).Data, FileMode.Open, FileAccess.Read))
                 {
                     var portalApi = new PortalApi();
 
@@ -189,8 +189,9 @@ namespace ActPluginNamseSpace
                     }
 
                     // The parent item's text plus the clicked item's text gives "Group\Portal",
-                    // the name shown in the message and written to history.
-                    string fullPortalName = ((MenuItem)(MenuItem)((MenuItem)sender).Parent).Text + "\\" + ((MenuItem)sender).Text;
+                    // the name shown in the message and written to history. The top-level "Send to
+                    // Portal" item has no parent item, so its own text stands alone.
+                    string fullPortalName = (((MenuItem)sender).Parent is MenuItem parentItem ? parentItem.Text + "\\" : "") + ((MenuItem)sender).Text;
                     MessageBox.Show(((ListBoxItem)listBox1.SelectedItem).DisplayName + " was uploaded successfully to portal " +
                                     fullPortalName + ".", "EvveTix - Document upload");
 
@@ -623,10 +624,17 @@ namespace ActPluginNamseSpace
 
             OnCurrentContactChanged(Plugin_Act.actApp.ApplicationState.CurrentContact);
 
-            var webClient = new WebClient();
-            // This download runs on the UI thread during load. If it throws, the exception is not
-            // caught here.
-            var data = webClient.DownloadString((Environment.GetEnvironmentVariable("SERVICE_URL") ?? "https://evvetix.com") + "/Act_CRM/version.txt");
+            // This download runs on the UI thread during load. When the version server can't be
+            // reached, the button stays hidden.
+            string data = null;
+            try
+            {
+                using (var webClient = new WebClient())
+                    data = webClient.DownloadString((Environment.GetEnvironmentVariable("SERVICE_URL") ?? "https://evvetix.com") + "/Act_CRM/version.txt");
+            }
+            catch (WebException)
+            {
+            }
 
             int actualVersion = 0;
 

@@ -75,7 +75,6 @@ namespace OAuth2
                 MessageBox.Show("Authentication failed.", "EvveTix alert");
                 return;
             }
-            url += "&error=access_denied";
 
             // Keep the Oauth2 object around because it has the access token.
             m_oauth2 = oauth2;
