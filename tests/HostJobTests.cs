@@ -17,7 +17,7 @@ namespace LorviZa.Tests
         private const string SyncItem = "EvveTix - Synchronise all historic and new contacts";
 
         [Fact]
-        public void J1_LogonStoresTheTokenAndAddsTheMenuItemsThatRunTheirCommands()
+        public void LogonStoresTheTokenAndAddsTheMenuItemsThatRunTheirCommands()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -30,14 +30,14 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J1_DiagnosticArgumentsShowTheirMessagesWithoutAStoredToken()
+        public void DiagnosticArgumentsShowTheirMessagesWithoutAStoredToken()
         {
             using (var session = new Session("MDS_log", "MDS_oAuth", "MDS_token=abc"))
                 Assert.Equal(new[] { "token=", "tokenOld=", "", "Authentication was success?=True" }, session.Messages);
         }
 
         [Fact]
-        public void J2_TabIsAddedOncePerLogonAndAgainAfterEachContactLayoutLoad()
+        public void TabIsAddedOncePerLogonAndAgainAfterEachContactLayoutLoad()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -53,7 +53,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J3_OptionsAreSavedOnOkAndKeptOnCancel()
+        public void OptionsAreSavedOnOkAndKeptOnCancel()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -84,7 +84,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J5_WithoutATokenCancellingTheTokenDialogLeavesThePanelBlank()
+        public void WithoutATokenCancellingTheTokenDialogLeavesThePanelBlank()
         {
             using (var session = new Session())
             {
@@ -96,7 +96,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J5_PanelLoadStoresTheGivenTokenAndShowsSignInPageNewVersionAndDocuments()
+        public void PanelLoadStoresTheGivenTokenAndShowsSignInPageNewVersionAndDocuments()
         {
             using (var session = new Session())
             {
@@ -123,7 +123,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J11_RevokeRemovesTheTokenAndBlanksTheGlobalPreference()
+        public void RevokeRemovesTheTokenAndBlanksTheGlobalPreference()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -137,7 +137,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J12_OpenInBrowserHandsTheWebViewAddressToTheSystem()
+        public void OpenInBrowserHandsTheWebViewAddressToTheSystem()
         {
             // Under Mono a URL given to Process.Start is looked up as a program path below the working
             // folder (its hand-over to xdg-open never runs, see README), so a script at that path stands
@@ -170,7 +170,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J13_NewVersionButtonTellsTheUserToFollowTheInstructions()
+        public void NewVersionButtonTellsTheUserToFollowTheInstructions()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -182,7 +182,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J14_DraggingADocumentDropsItsFileOnTheWebView()
+        public void DraggingADocumentDropsItsFileOnTheWebView()
         {
             using (var session = new Session("MDS_token=abc"))
             {

@@ -13,7 +13,7 @@ namespace LorviZa.Tests
         private const string SyncItem = "EvveTix - Synchronise all historic and new contacts";
 
         [Fact]
-        public void J4_SyncCreatesMissingAndUpdatesRenamedContactsOfTheChosenGroupsOrOfAll()
+        public void SyncCreatesMissingAndUpdatesRenamedContactsOfTheChosenGroupsOrOfAll()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -32,7 +32,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J4_RefusedTokenEndsTheSyncWithTheServiceMessage()
+        public void RefusedTokenEndsTheSyncWithTheServiceMessage()
         {
             using (var session = new Session("MDS_token=wrong"))
             {
@@ -43,7 +43,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J6_ContactChangeRebuildsTheDocumentsAndPortalMenus()
+        public void ContactChangeRebuildsTheDocumentsAndPortalMenus()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -68,7 +68,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J7_ESignSendsTheDocumentForTheContactsEmailAndWritesAHistory()
+        public void ESignSendsTheDocumentForTheContactsEmailAndWritesAHistory()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -88,7 +88,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J7_ESignRefusesAContactWithoutEmailAMissingFileAndAServiceError()
+        public void ESignRefusesAContactWithoutEmailAMissingFileAndAServiceError()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -115,7 +115,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J8_SendToPortalUploadsTheDocumentToThatPortalAndWritesAHistory()
+        public void SendToPortalUploadsTheDocumentToThatPortalAndWritesAHistory()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -131,7 +131,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J9_InviteToAnExistingPortalWithARoleMovesItToSend()
+        public void InviteToAnExistingPortalWithARoleMovesItToSend()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -153,7 +153,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J9_InviteToANewPortalCreatesItInTheGroupThenInvites()
+        public void InviteToANewPortalCreatesItInTheGroupThenInvites()
         {
             using (var session = new Session("MDS_token=abc"))
             {
@@ -177,7 +177,7 @@ namespace LorviZa.Tests
         }
 
         [Fact]
-        public void J10_LookupNeedsSignInThenShowsTheContactFoundByEmail()
+        public void LookupNeedsSignInThenShowsTheContactFoundByEmail()
         {
             using (var session = new Session("MDS_token=abc"))
             {
