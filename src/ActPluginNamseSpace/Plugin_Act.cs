@@ -27,7 +27,7 @@ namespace ActPluginNamseSpace
         private const string CUSTOM_MENU_URN_EvveTix_ConfigSync = "act-ui://com.act/application/menu/Tools/ConfigEvveTixSync";
         private const string CUSTOM_MENU_URN_EvveTix_Sync = "act-ui://com.act/application/menu/Tools/EvveTixSync";
 
-        public static readonly int HHTTP_SUCCESS_CODE = 200;
+        public static readonly int HTTP_SUCCESS_CODE = 200;
         //String constants
         private string CUSTOM_MENU_TEXT_EvveTixConfig = "EvveTix - Synchronisation options";
         private string CUSTOM_MENU_TEXT_EvveTixSync = "EvveTix - Synchronise all historic and new contacts";
@@ -280,7 +280,7 @@ namespace ActPluginNamseSpace
                 // authorization header.
                 __compApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
                 ApiResponse<InlineResponse2006> __res = __compApi.CompaniesListPostWithHttpInfo();
-                if (__res.StatusCode != HHTTP_SUCCESS_CODE)
+                if (__res.StatusCode != HTTP_SUCCESS_CODE)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                     return;
@@ -307,7 +307,7 @@ namespace ActPluginNamseSpace
                 // Only the first company returned by the service is used, both for listing
                 // existing individuals and for creating new ones.
                 ApiResponse<InlineResponse2016> __indRes = __indApi.ContactsIndividualListPostWithHttpInfo(__res.Data.Companies[0].Id);
-                if (__indRes.StatusCode != HHTTP_SUCCESS_CODE)
+                if (__indRes.StatusCode != HTTP_SUCCESS_CODE)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                     return;
@@ -360,7 +360,7 @@ namespace ActPluginNamseSpace
                                 if ((__curCon.FirstName ?? "") != (cur.FirstName ?? "") || (__curCon.LastName ?? "") != (cur.LastName ?? ""))
                                 {
                                     //update contact on EvveTix
-                                    if (__indApi.ContactsIndividualUpdatePostWithHttpInfo(__curCon.Id, __curCon.Email, cur.FirstName ?? "", cur.LastName ?? "", __curCon.Phone ?? "").StatusCode != HHTTP_SUCCESS_CODE)
+                                    if (__indApi.ContactsIndividualUpdatePostWithHttpInfo(__curCon.Id, __curCon.Email, cur.FirstName ?? "", cur.LastName ?? "", __curCon.Phone ?? "").StatusCode != HTTP_SUCCESS_CODE)
                                     {
                                         MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                                         return;
@@ -371,7 +371,7 @@ namespace ActPluginNamseSpace
                             else
                             {
                                 //create contact on EvveTix
-                                if (__indApi.ContactsIndividualCreatePostWithHttpInfo(__res.Data.Companies[0].Id, cur.FirstName ?? "", cur.LastName ?? "", cur.ValidEmailAddress, "", null).StatusCode != HHTTP_SUCCESS_CODE)
+                                if (__indApi.ContactsIndividualCreatePostWithHttpInfo(__res.Data.Companies[0].Id, cur.FirstName ?? "", cur.LastName ?? "", cur.ValidEmailAddress, "", null).StatusCode != HTTP_SUCCESS_CODE)
                                 {
                                     MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                                     return;

@@ -24,7 +24,7 @@ namespace ActPluginNamseSpace
         /// Status code every API response must match before its body is inspected; any other code
         /// aborts the action with a generic error.
         /// </summary>
-        public static readonly int HHTTP_SUCCESS_CODE = 200;
+        public static readonly int HTTP_SUCCESS_CODE = 200;
 
         MenuItem signMenu = null;
 
@@ -106,7 +106,7 @@ namespace ActPluginNamseSpace
                         null,
                         null);
 
-                    if (response.StatusCode != HHTTP_SUCCESS_CODE)
+                    if (response.StatusCode != HTTP_SUCCESS_CODE)
                     {
                         MessageBox.Show("Can't perform operation because of error.", "EvveTix - Document signing");
                         return;
@@ -174,7 +174,7 @@ namespace ActPluginNamseSpace
                         null,
                         null, "", null, (int?)((MenuItem)sender).Tag);
 
-                    if (response.StatusCode != HHTTP_SUCCESS_CODE)
+                    if (response.StatusCode != HTTP_SUCCESS_CODE)
                     {
                         MessageBox.Show("Can't perform operation because of error.", "EvveTix - Document upload");
                         return;
@@ -256,7 +256,7 @@ namespace ActPluginNamseSpace
 
                     var responseCreate = portalApi.PortalsCreatePostWithHttpInfo(companyId, createCompanyDialog.PortalName);
 
-                    if (responseCreate.StatusCode != HHTTP_SUCCESS_CODE)
+                    if (responseCreate.StatusCode != HTTP_SUCCESS_CODE)
                     {
                         MessageBox.Show("Can't perform operation because of error.", "EvveTix - Create portal");
                         return;
@@ -306,7 +306,7 @@ namespace ActPluginNamseSpace
                 responsePortalInvite = inviteApi.InvitePostWithHttpInfo(portalId, contact.ValidEmailAddress,
                     null, invitationMessage == "" ? null : invitationMessage, portalRoleId);
 
-                if (responsePortalInvite.StatusCode != HHTTP_SUCCESS_CODE)
+                if (responsePortalInvite.StatusCode != HTTP_SUCCESS_CODE)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "EvveTix - Invite to portal");
                     return;
@@ -364,7 +364,7 @@ namespace ActPluginNamseSpace
 
                 var responseCompany = companyApi.CompaniesListPostWithHttpInfo();
 
-                if (responseCompany.StatusCode != HHTTP_SUCCESS_CODE)
+                if (responseCompany.StatusCode != HTTP_SUCCESS_CODE)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "EvveTix - View contact in EvveTix");
                     return;
@@ -394,7 +394,7 @@ namespace ActPluginNamseSpace
                 var responseContact = contactIndividualApi.ContactsIndividualListPostWithHttpInfo(
                     responseCompany.Data.Companies[0].Id, null, contact.ValidEmailAddress);
 
-                if (responseContact.StatusCode != HHTTP_SUCCESS_CODE)
+                if (responseContact.StatusCode != HTTP_SUCCESS_CODE)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "EvveTix - View contact in EvveTix");
                     return;
