@@ -88,19 +88,14 @@ namespace ActPluginNamseSpace
 
             foreach (string s in actApp.commandLineArgs)
             {
-                string[] __split = s.Split('=');
+                string[] parts = s.Split('=');
                 // Each argument is split on '=' and matched when any segment equals MDS_token. A
                 // value is stored only when there are exactly two segments: "MDS_token=abc" stores
                 // "abc", but a bare "MDS_token" or "MDS_token=a=b" stores an empty string.
-                if (__split.Contains("MDS_token"))
+                if (parts.Contains("MDS_token"))
                 {
-                    actApp.ActFramework.Preferences.UserPreferences.SetStringValue("EvveTixAccessToken", (__split.Count() == 2) ? __split[1] : "");
+                    actApp.ActFramework.Preferences.UserPreferences.SetStringValue("EvveTixAccessToken", (parts.Count() == 2) ? parts[1] : "");
                 }
-            }
-
-            if (actApp.ActFramework.Preferences.UserPreferences.PreferenceExists("EvveTixAccessToken"))
-            {
-                string __acc = actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString();
             }
 
             if (actApp.commandLineArgs.Contains("MDS_log"))
@@ -166,8 +161,6 @@ namespace ActPluginNamseSpace
 
         private void Application_ViewLoaded(object sender, ViewEventArgs e)
         {
-            string viewLoaded = e.View.GetType().Name;
-
             // The ViewLoaded path adds the tab only once per logon. loadedTabs is cleared at
             // logoff so that the next logon adds it again.
             if (e.View is IContactDetailView && !loadedTabs.ContainsKey(ParentEntity.Contact))
@@ -220,53 +213,53 @@ namespace ActPluginNamseSpace
 
         private void showConfigForm(string commandId)
         {
-            SyncOptions __form = new SyncOptions();
+            SyncOptions form = new SyncOptions();
             // A missing preference is passed to the form as an empty string, which syncContacts
             // reads as "all contacts".
-            __form.Init(actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions") == null ? "" : actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions").ToString());
-            if (__form.ShowDialog() == DialogResult.OK)
+            form.Init(actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions") == null ? "" : actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions").ToString());
+            if (form.ShowDialog() == DialogResult.OK)
             {
                 // Options are saved only when the dialog is confirmed with OK; cancelling keeps
                 // the previous selection.
-                actApp.ActFramework.Preferences.UserPreferencesDB.SetUpdateGlobalPreferences("EvveTixSyncOptions", __form.GetSyncParameters());
+                actApp.ActFramework.Preferences.UserPreferencesDB.SetUpdateGlobalPreferences("EvveTixSyncOptions", form.GetSyncParameters());
             }
-            __form.Dispose();
+            form.Dispose();
         }
 
         private void syncContacts(string commandId)
         {
             // Read from the database preferences on every run, so changes made in the options
             // dialog apply to the next synchronisation.
-            string __syncOptions = actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions") == null ? "" : actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions").ToString();
+            string syncOptions = actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions") == null ? "" : actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixSyncOptions").ToString();
 
-            List<Contact> __workWithContacts = new List<Contact>();
+            List<Contact> workWithContacts = new List<Contact>();
             // An empty or missing options string means every contact in the database is
             // synchronised.
-            if (string.IsNullOrEmpty(__syncOptions))
+            if (string.IsNullOrEmpty(syncOptions))
             {
-                foreach (Contact __con in actApp.ActFramework.Contacts.GetContacts(null))
+                foreach (Contact contact in actApp.ActFramework.Contacts.GetContacts(null))
                 {
-                    if (!__workWithContacts.Contains(__con))
-                        __workWithContacts.Add(__con);
+                    if (!workWithContacts.Contains(contact))
+                        workWithContacts.Add(contact);
                 }
             }
             else
             {
-                List<string> __lst = __syncOptions.Split(',').Reverse().ToList();
-                foreach (Group __gr in actApp.ActFramework.Groups.GetGroups(null))
+                List<string> groupNames = syncOptions.Split(',').Reverse().ToList();
+                foreach (Group group in actApp.ActFramework.Groups.GetGroups(null))
                 {
-                    foreach (string cur in __lst)
+                    foreach (string groupName in groupNames)
                     {
                         // A group is included when its name equals one of the entries of the
                         // stored comma-separated options string.
-                        if (cur == __gr.Name)
+                        if (groupName == group.Name)
                         {
-                            foreach (Contact __con in actApp.ActFramework.Contacts.GetContactsFromGroups(actApp.ActFramework.Groups.GetGroupAsGroupList(__gr), null))
+                            foreach (Contact contact in actApp.ActFramework.Contacts.GetContactsFromGroups(actApp.ActFramework.Groups.GetGroupAsGroupList(group), null))
                             {
                                 // A contact belonging to several selected groups is added only
                                 // once, so it is sent to the service at most once per run.
-                                if (!__workWithContacts.Contains(__con))
-                                    __workWithContacts.Add(__con);
+                                if (!workWithContacts.Contains(contact))
+                                    workWithContacts.Add(contact);
                             }
                         }
                     }
@@ -275,19 +268,19 @@ namespace ActPluginNamseSpace
 
             try
             {
-                CompanyApi __compApi = new CompanyApi();
+                CompanyApi companyApi = new CompanyApi();
                 // Every request from this client carries the stored access token as a Bearer
                 // authorization header.
-                __compApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
-                ApiResponse<InlineResponse2006> __res = __compApi.CompaniesListPostWithHttpInfo();
-                if (__res.StatusCode != HTTP_SUCCESS_CODE)
+                companyApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                ApiResponse<InlineResponse2006> responseCompany = companyApi.CompaniesListPostWithHttpInfo();
+                if (responseCompany.StatusCode != HTTP_SUCCESS_CODE)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                     return;
                 }
 
                 // A null Success flag is treated as success; only an explicit false stops the run.
-                if (__res.Data.Success != null && !__res.Data.Success.Value)
+                if (responseCompany.Data.Success != null && !responseCompany.Data.Success.Value)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                     return;
@@ -296,24 +289,24 @@ namespace ActPluginNamseSpace
 
                 // With no company there is nothing to attach contacts to, so the run stops before
                 // touching any contact.
-                if (__res.Data.Companies.Count == 0)
+                if (responseCompany.Data.Companies.Count == 0)
                 {
 
                     MessageBox.Show("Can't perform operation because of error. No active company exists.", "Sync contact with EvveTix");
                     return;
                 }
-                ContactIndividualApi __indApi = new ContactIndividualApi();
-                __indApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                ContactIndividualApi contactIndividualApi = new ContactIndividualApi();
+                contactIndividualApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
                 // Only the first company returned by the service is used, both for listing
                 // existing individuals and for creating new ones.
-                ApiResponse<InlineResponse2016> __indRes = __indApi.ContactsIndividualListPostWithHttpInfo(__res.Data.Companies[0].Id);
-                if (__indRes.StatusCode != HTTP_SUCCESS_CODE)
+                ApiResponse<InlineResponse2016> responseContacts = contactIndividualApi.ContactsIndividualListPostWithHttpInfo(responseCompany.Data.Companies[0].Id);
+                if (responseContacts.StatusCode != HTTP_SUCCESS_CODE)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                     return;
                 }
 
-                if (__indRes.Data.Success != null && !__indRes.Data.Success.Value)
+                if (responseContacts.Data.Success != null && !responseContacts.Data.Success.Value)
                 {
                     MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                     return;
@@ -322,27 +315,27 @@ namespace ActPluginNamseSpace
 
                 // A null list stops the run; an empty list lets every contact with an email be
                 // created.
-                if (__indRes.Data.ContactIndividuals == null)
+                if (responseContacts.Data.ContactIndividuals == null)
                 {
                     MessageBox.Show("Can't find contact by email.", "EvveTix - View contact in EvveTix");
                     return;
                 }
-                foreach (Contact cur in __workWithContacts)
+                foreach (Contact contact in workWithContacts)
                 {
                     // Contacts without a valid email address are skipped because they cannot be
                     // matched against the service.
-                    if (!string.IsNullOrEmpty(cur.ValidEmailAddress))
+                    if (!string.IsNullOrEmpty(contact.ValidEmailAddress))
                     {
-                        bool __isNew = true;
-                        ContactIndividual __curCon = new ContactIndividual();
-                        foreach (ContactIndividual item in __indRes.Data.ContactIndividuals)
+                        bool isNew = true;
+                        ContactIndividual contactIndividual = new ContactIndividual();
+                        foreach (ContactIndividual item in responseContacts.Data.ContactIndividuals)
                         {
                             // Email is the match key, compared case-insensitively. The first
                             // service record with an equal address wins.
-                            if (!string.IsNullOrEmpty(cur.ValidEmailAddress) && item.Email?.ToLower() == cur.ValidEmailAddress.ToLower())
+                            if (!string.IsNullOrEmpty(contact.ValidEmailAddress) && item.Email?.ToLower() == contact.ValidEmailAddress.ToLower())
                             {
-                                __isNew = false;
-                                __curCon = item;
+                                isNew = false;
+                                contactIndividual = item;
                                 break;
                             }
                         }
@@ -352,15 +345,15 @@ namespace ActPluginNamseSpace
                         // contacts already created or updated stay that way.
                         try
                         {
-                            if (!__isNew)
+                            if (!isNew)
                             {
                                 // An update is sent only when the first or last name differs, with
                                 // null treated as empty. The service's own email and phone are
                                 // sent back unchanged.
-                                if ((__curCon.FirstName ?? "") != (cur.FirstName ?? "") || (__curCon.LastName ?? "") != (cur.LastName ?? ""))
+                                if ((contactIndividual.FirstName ?? "") != (contact.FirstName ?? "") || (contactIndividual.LastName ?? "") != (contact.LastName ?? ""))
                                 {
                                     //update contact on EvveTix
-                                    if (__indApi.ContactsIndividualUpdatePostWithHttpInfo(__curCon.Id, __curCon.Email, cur.FirstName ?? "", cur.LastName ?? "", __curCon.Phone ?? "").StatusCode != HTTP_SUCCESS_CODE)
+                                    if (contactIndividualApi.ContactsIndividualUpdatePostWithHttpInfo(contactIndividual.Id, contactIndividual.Email, contact.FirstName ?? "", contact.LastName ?? "", contactIndividual.Phone ?? "").StatusCode != HTTP_SUCCESS_CODE)
                                     {
                                         MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                                         return;
@@ -371,7 +364,7 @@ namespace ActPluginNamseSpace
                             else
                             {
                                 //create contact on EvveTix
-                                if (__indApi.ContactsIndividualCreatePostWithHttpInfo(__res.Data.Companies[0].Id, cur.FirstName ?? "", cur.LastName ?? "", cur.ValidEmailAddress, "", null).StatusCode != HTTP_SUCCESS_CODE)
+                                if (contactIndividualApi.ContactsIndividualCreatePostWithHttpInfo(responseCompany.Data.Companies[0].Id, contact.FirstName ?? "", contact.LastName ?? "", contact.ValidEmailAddress, "", null).StatusCode != HTTP_SUCCESS_CODE)
                                 {
                                     MessageBox.Show("Can't perform operation because of error.", "Sync contact with EvveTix");
                                     return;
@@ -403,8 +396,8 @@ namespace ActPluginNamseSpace
         /// Generic method for adding menu item
         /// <param name="urn">Menu item URN. Its parent is derived from the URN.</param>
         /// <param name="text">Displayed menu item text.</param>
-        /// <param name="Handler">Handler invoked when the menu item is selected.</param>
-        private void AddMenuItem(string urn, string text, CommandHandler Handler)
+        /// <param name="handler">Handler invoked when the menu item is selected.</param>
+        private void AddMenuItem(string urn, string text, CommandHandler handler)
         {
             try
             {
@@ -421,13 +414,13 @@ namespace ActPluginNamseSpace
                 // because of DisplayStyle.Text.
                 Image defaultIcon = new Bitmap(16, 16);  // Image to be displayed
                 Image disabledIcon = new Bitmap(16, 16);  // Image to be displayed
-                CommandBarButton oli = new CommandBarButton(text, text, null, urn, defaultIcon, disabledIcon);
-                oli.DisplayStyle = CommandBarControl.ItemDisplayStyle.Text;
+                CommandBarButton button = new CommandBarButton(text, text, null, urn, defaultIcon, disabledIcon);
+                button.DisplayStyle = CommandBarControl.ItemDisplayStyle.Text;
 
                 // The command is registered under the same URN as the button, which is how a click
                 // reaches the handler.
-                actApp.RegisterCommand(urn, new CommandHandler(Handler));
-                parentControl.AddSubItem(oli);
+                actApp.RegisterCommand(urn, handler);
+                parentControl.AddSubItem(button);
             }
             catch
             {
@@ -457,7 +450,7 @@ namespace ActPluginNamseSpace
         {
             // The collection indexer returns null for an unknown URN, which is read as "not
             // present".
-            return (!(actApp.Explorer.CommandBarCollection[CONNECTED_MENUBAR].ControlCollection[urn] == null));
+            return actApp.Explorer.CommandBarCollection[CONNECTED_MENUBAR].ControlCollection[urn] != null;
         }
 
         //Gets the parent control from the existing urn
@@ -500,9 +493,9 @@ namespace ActPluginNamseSpace
 
                 Image defaultIcon = new Bitmap(16, 16);
                 Image disabledIcon = new Bitmap(16, 16);
-                CommandBarButton oli = new CommandBarButton(text, text, null, urn, defaultIcon, disabledIcon);
-                oli.DisplayStyle = CommandBarControl.ItemDisplayStyle.Text;
-                parentControl.ControlCollection.Add(oli);
+                CommandBarButton button = new CommandBarButton(text, text, null, urn, defaultIcon, disabledIcon);
+                button.DisplayStyle = CommandBarControl.ItemDisplayStyle.Text;
+                parentControl.ControlCollection.Add(button);
             }
             catch
             {
