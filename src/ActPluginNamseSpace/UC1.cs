@@ -219,9 +219,9 @@ namespace ActPluginNamseSpace
 
             try
             {
-                // The parent item's Tag holds the portal group id. It is sent as the company id
-                // both for the role list and for creating a portal.
-                int? companyId = (int?)((MenuItem)sender).Parent.Tag;
+                // The parent item's Tag holds the portal group id, used both for the role list and
+                // for creating a portal.
+                int? groupId = (int?)((MenuItem)sender).Parent.Tag;
 
                 var portalApi = new PortalApi();
 
@@ -236,7 +236,7 @@ namespace ActPluginNamseSpace
 
                 // Roles are fetched before branching because both dialogs take this response. The
                 // new-portal dialog receives it even when the call reports failure.
-                var response = portalApi.PortalsRolesListPostWithHttpInfo(companyId);
+                var response = portalApi.PortalsRolesListPostWithHttpInfo(groupId);
                 string invitationMessage = null;
 
                 ApiResponse<InlineResponse2017> responsePortalInvite;
@@ -245,16 +245,16 @@ namespace ActPluginNamseSpace
                 // OnCurrentContactChanged. Any other Tag is the id of an existing portal.
                 if (portalId != null && portalId == -1)
                 {
-                    var createCompanyDialog = new NewPortalName();
-                    createCompanyDialog.PortalName = contact.ValidEmailAddress;
-                    createCompanyDialog.Roles = response;
+                    var newPortalDialog = new NewPortalName();
+                    newPortalDialog.PortalName = contact.ValidEmailAddress;
+                    newPortalDialog.Roles = response;
 
-                    if (createCompanyDialog.ShowDialog() != DialogResult.OK)
+                    if (newPortalDialog.ShowDialog() != DialogResult.OK)
                         return;
 
-                    fullPortalName = ((MenuItem)((MenuItem)sender).Parent).Text + "\\" + createCompanyDialog.PortalName;
+                    fullPortalName = ((MenuItem)((MenuItem)sender).Parent).Text + "\\" + newPortalDialog.PortalName;
 
-                    var responseCreate = portalApi.PortalsCreatePostWithHttpInfo(companyId, createCompanyDialog.PortalName);
+                    var responseCreate = portalApi.PortalsCreatePostWithHttpInfo(groupId, newPortalDialog.PortalName);
 
                     if (responseCreate.StatusCode != HTTP_SUCCESS_CODE)
                     {
@@ -271,12 +271,12 @@ namespace ActPluginNamseSpace
                     // The portal id from the create call replaces the -1 marker, so the invite
                     // below goes to the new portal.
                     portalId = responseCreate.Data.PortalId;
-                    portalRoleId = createCompanyDialog.GetPortalRoleId();
-                    invitationMessage = createCompanyDialog.InviteMessage;
+                    portalRoleId = newPortalDialog.GetPortalRoleId();
+                    invitationMessage = newPortalDialog.InviteMessage;
                 }
                 else
                 {
-                    fullPortalName = ((MenuItem)(MenuItem)((MenuItem)sender).Parent).Text + "\\" + ((MenuItem)sender).Text;
+                    fullPortalName = ((MenuItem)((MenuItem)sender).Parent).Text + "\\" + ((MenuItem)sender).Text;
 
                     // The role dialog only appears when the group has at least one role. Otherwise
                     // the invite is sent with a null role and no message.
@@ -450,10 +450,8 @@ namespace ActPluginNamseSpace
 
             // Histories are filtered on the Regarding field with the value -1. Only those that
             // carry an attachment file name become list entries.
-            var crit3 = new Act.Framework.ComparisonFilterCriteria(
-                new HistoryFieldDescriptor(HistoryField.Regarding), Act.Framework.ComparisonFilterCriteria.Operation.Equals, -1);
-
-            IFilterCriteria[] filter = new IFilterCriteria[] { crit3 };
+            IFilterCriteria[] filter = new IFilterCriteria[] { new Act.Framework.ComparisonFilterCriteria(
+                new HistoryFieldDescriptor(HistoryField.Regarding), Act.Framework.ComparisonFilterCriteria.Operation.Equals, -1) };
 
             var histories =
             Plugin_Act.actApp.ActFramework.Histories.GetHistories(null, actContact, filter, false);
@@ -473,12 +471,12 @@ namespace ActPluginNamseSpace
                 // menu stays empty, although the button was re-enabled above.
                 if (!String.IsNullOrEmpty(email))
                 {
-                    var portalFullMenu = listBox1.ContextMenu.MenuItems.Add("Send to Portal",
+                    var sendToPortalMenu = listBox1.ContextMenu.MenuItems.Add("Send to Portal",
                             new System.EventHandler(MenuItemSendToPortal_Click));
 
                     // The top-level "Send to Portal" item has a null Tag. Clicking it uploads with
                     // a null id, which differs from a group or portal click.
-                    portalFullMenu.Tag = null;
+                    sendToPortalMenu.Tag = null;
 
                     var portalApi = new PortalApi();
 
@@ -493,20 +491,20 @@ namespace ActPluginNamseSpace
                     // invite menu stays empty.
                     if (responseGroup.Data.Success != null && responseGroup.Data.Success.Value)
                     {
-                        portalFullMenu.MenuItems.Add("Portal groups:");
-                        portalFullMenu.MenuItems.Add("-");
+                        sendToPortalMenu.MenuItems.Add("Portal groups:");
+                        sendToPortalMenu.MenuItems.Add("-");
                         inviteToPortalMenu.MenuItems.Add("Portal groups:");
                         inviteToPortalMenu.MenuItems.Add("-");
 
                         foreach (var pgroup in responseGroup.Data.PortalGroups)
                         {
-                            var portalMenu = portalFullMenu.MenuItems.Add(
+                            var sendGroupMenu = sendToPortalMenu.MenuItems.Add(
                                 pgroup.Name, new System.EventHandler(this.MenuItemSendToPortal_Click));
-                            portalMenu.Tag = pgroup.Id;
+                            sendGroupMenu.Tag = pgroup.Id;
 
-                            var inviteToPortalMenu1 = inviteToPortalMenu.MenuItems.Add(
+                            var inviteGroupMenu = inviteToPortalMenu.MenuItems.Add(
                                                         pgroup.Name, new System.EventHandler(this.MenuItemInviteToPortal_Click));
-                            inviteToPortalMenu1.Tag = pgroup.Id;
+                            inviteGroupMenu.Tag = pgroup.Id;
 
                             var responsePortal = portalApi.PortalsListPostWithHttpInfo(pgroup.Id);
 
@@ -519,15 +517,15 @@ namespace ActPluginNamseSpace
                                     // The "Portal names:" header and separator are added only
                                     // before the first portal. A group with no matching portals
                                     // therefore keeps zero children and is removed further down.
-                                    if (portalMenu.MenuItems.Count == 0)
+                                    if (sendGroupMenu.MenuItems.Count == 0)
                                     {
-                                        portalMenu.MenuItems.Add("Portal names:");
-                                        portalMenu.MenuItems.Add("-");
+                                        sendGroupMenu.MenuItems.Add("Portal names:");
+                                        sendGroupMenu.MenuItems.Add("-");
                                     }
 
-                                    var portalMenu1 = portalMenu.MenuItems.Add(
+                                    var portalItem = sendGroupMenu.MenuItems.Add(
                                         portal.Name, new System.EventHandler(this.MenuItemSendToPortal_Click));
-                                    portalMenu1.Tag = portal.Id;
+                                    portalItem.Tag = portal.Id;
                                 }
 
                                 // This filter is the exact complement of the one above. Every
@@ -537,35 +535,35 @@ namespace ActPluginNamseSpace
                                     !w.Invites.Exists(e1 => e1.Email.ToUpper() == email.ToUpper()) &&
                                     !w.Members.Exists(e1 => e1.Email.ToUpper() == email.ToUpper())))
                                 {
-                                    if (inviteToPortalMenu1.MenuItems.Count == 0)
+                                    if (inviteGroupMenu.MenuItems.Count == 0)
                                     {
-                                        inviteToPortalMenu1.MenuItems.Add("Portal names:");
-                                        inviteToPortalMenu1.MenuItems.Add("-");
+                                        inviteGroupMenu.MenuItems.Add("Portal names:");
+                                        inviteGroupMenu.MenuItems.Add("-");
                                     }
 
-                                    var portalMenu1 = inviteToPortalMenu1.MenuItems.Add(
+                                    var portalItem = inviteGroupMenu.MenuItems.Add(
                                         portal.Name, new System.EventHandler(this.MenuItemInviteToPortal_Click));
-                                    portalMenu1.Tag = portal.Id;
+                                    portalItem.Tag = portal.Id;
                                 }
 
                                 // A separator divides the listed portals from the create item only
                                 // when portals were listed.
-                                if (inviteToPortalMenu1.MenuItems.Count != 0)
-                                    inviteToPortalMenu1.MenuItems.Add("-");
+                                if (inviteGroupMenu.MenuItems.Count != 0)
+                                    inviteGroupMenu.MenuItems.Add("-");
 
                                 // Every group whose portal list loaded gets the create item. Its
                                 // Tag of -1 is what MenuItemInviteToPortal_Click tests for.
-                                inviteToPortalMenu1.MenuItems.Add(
+                                inviteGroupMenu.MenuItems.Add(
                                     "Create a new Portal and Invite...", new System.EventHandler(this.MenuItemInviteToPortal_Click)).Tag = -1;
                             }
 
                             // Empty group entries are dropped. A group survives in the send menu
                             // only if the contact belongs to one of its portals.
-                            if (portalMenu.MenuItems.Count == 0)
-                                portalFullMenu.MenuItems.Remove(portalMenu);
+                            if (sendGroupMenu.MenuItems.Count == 0)
+                                sendToPortalMenu.MenuItems.Remove(sendGroupMenu);
 
-                            if (inviteToPortalMenu1.MenuItems.Count == 0)
-                                inviteToPortalMenu.MenuItems.Remove(inviteToPortalMenu1);
+                            if (inviteGroupMenu.MenuItems.Count == 0)
+                                inviteToPortalMenu.MenuItems.Remove(inviteGroupMenu);
                         }
 
                         // Two items means only the "Portal groups:" header and its separator
@@ -681,8 +679,7 @@ namespace ActPluginNamseSpace
             {
                 if (_DragRect != Rectangle.Empty && !_DragRect.Contains(e.X, e.Y) && listBox1.SelectedItem != null)
                 {
-                    string temp = ((ListBoxItem)listBox1.SelectedItem).Data;
-                    string[] files = new string[1] { temp };
+                    string[] files = { ((ListBoxItem)listBox1.SelectedItem).Data };
 
                     // The selected attachment's path is offered as a file drop, so the web page
                     // receives it like a file dragged from Explorer.
