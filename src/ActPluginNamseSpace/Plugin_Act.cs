@@ -77,13 +77,13 @@ namespace ActPluginNamseSpace
             {
                 // Diagnostic output shown only when the MDS_log argument is present. It reports
                 // the token before the command-line token is applied.
-                MessageBox.Show("token=" + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString(), "EvveTix alert");
+                MessageBox.Show("token=" + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"), "EvveTix alert");
                 MessageBox.Show("tokenOld=" + actApp.ActFramework.Preferences.UserPreferencesDB.GetDBPreference("EvveTixAccessToken"), "EvveTix alert");
             }
 
             if (actApp.commandLineArgs.Contains("MDS_oAuth"))
             {
-                MessageBox.Show(actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString(), "EvveTix alert");
+                MessageBox.Show(actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"), "EvveTix alert");
             }
 
             foreach (string s in actApp.commandLineArgs)
@@ -102,12 +102,12 @@ namespace ActPluginNamseSpace
             {
                 // Authentication counts as successful here when the token preference exists and is
                 // non-empty; the token is not checked against the service.
-                MessageBox.Show("Authentication was success?=" + ((actApp.ActFramework.Preferences.UserPreferences.PreferenceExists("EvveTixAccessToken")) && (!string.IsNullOrEmpty(actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString()))).ToString(), "EvveTix alert");
+                MessageBox.Show("Authentication was success?=" + ((actApp.ActFramework.Preferences.UserPreferences.PreferenceExists("EvveTixAccessToken")) && (!string.IsNullOrEmpty(actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken")))).ToString(), "EvveTix alert");
             }
 
 
             // Menus and the tab hooks are registered whether or not a non-empty token is stored.
-            if ((actApp.ActFramework.Preferences.UserPreferences.PreferenceExists("EvveTixAccessToken")) && (!string.IsNullOrEmpty(actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString())))
+            if ((actApp.ActFramework.Preferences.UserPreferences.PreferenceExists("EvveTixAccessToken")) && (!string.IsNullOrEmpty(actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"))))
             {
                 AddMenuitems();
                 actApp.ViewLoaded += new ViewEventHandler(Application_ViewLoaded);
@@ -271,7 +271,7 @@ namespace ActPluginNamseSpace
                 CompanyApi companyApi = new CompanyApi();
                 // Every request from this client carries the stored access token as a Bearer
                 // authorization header.
-                companyApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                companyApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
                 ApiResponse<InlineResponse2006> responseCompany = companyApi.CompaniesListPostWithHttpInfo();
                 if (responseCompany.StatusCode != HTTP_SUCCESS_CODE)
                 {
@@ -296,7 +296,7 @@ namespace ActPluginNamseSpace
                     return;
                 }
                 ContactIndividualApi contactIndividualApi = new ContactIndividualApi();
-                contactIndividualApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                contactIndividualApi.Configuration.AddDefaultHeader("Authorization", "Bearer " + actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
                 // Only the first company returned by the service is used, both for listing
                 // existing individuals and for creating new ones.
                 ApiResponse<InlineResponse2016> responseContacts = contactIndividualApi.ContactsIndividualListPostWithHttpInfo(responseCompany.Data.Companies[0].Id);

@@ -91,7 +91,7 @@ namespace ActPluginNamseSpace
                     signingApi.Configuration.AddDefaultHeader(
                         "Authorization",
                         "Bearer " +
-                        Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                        Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
 
                     var response = signingApi.SigningRequestPostWithHttpInfo(
                         "send",
@@ -163,7 +163,7 @@ namespace ActPluginNamseSpace
                     portalApi.Configuration.AddDefaultHeader(
                         "Authorization",
                         "Bearer " +
-                        Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                        Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
 
                     // The clicked item's Tag is passed as the last argument. It is a group id, a
                     // portal id, or null for the top-level item.
@@ -228,7 +228,7 @@ namespace ActPluginNamseSpace
                 portalApi.Configuration.AddDefaultHeader(
                     "Authorization",
                     "Bearer " +
-                    Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                    Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
 
                 int? portalId = (int?)((System.Windows.Forms.Menu)sender).Tag;
                 string fullPortalName = ((MenuItem)sender).Text;
@@ -299,7 +299,7 @@ namespace ActPluginNamseSpace
                 inviteApi.Configuration.AddDefaultHeader(
                     "Authorization",
                     "Bearer " +
-                    Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                    Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
 
                 // An empty invitation message is sent as null, so "" and no message reach the
                 // service the same way.
@@ -360,7 +360,7 @@ namespace ActPluginNamseSpace
                 companyApi.Configuration.AddDefaultHeader(
                     "Authorization",
                     "Bearer " +
-                    Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                    Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
 
                 var responseCompany = companyApi.CompaniesListPostWithHttpInfo();
 
@@ -389,7 +389,7 @@ namespace ActPluginNamseSpace
                 contactIndividualApi.Configuration.AddDefaultHeader(
                 "Authorization",
                 "Bearer " +
-                Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
 
                 var responseContact = contactIndividualApi.ContactsIndividualListPostWithHttpInfo(
                     responseCompany.Data.Companies[0].Id, null, contact.ValidEmailAddress);
@@ -483,7 +483,7 @@ namespace ActPluginNamseSpace
                     portalApi.Configuration.AddDefaultHeader(
                         "Authorization",
                         "Bearer " +
-                        Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString());
+                        Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"));
 
                     var responseGroup = portalApi.PortalsGroupsListPostWithHttpInfo();
 
@@ -597,7 +597,7 @@ namespace ActPluginNamseSpace
             // before the web view, invite menu and list are set up, so the panel stays blank for
             // this load.
             if (!Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.PreferenceExists("EvveTixAccessToken") ||
-                    String.IsNullOrEmpty(Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken").ToString()))
+                    String.IsNullOrEmpty(Plugin_Act.actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken")))
             {
                 var accessTokenForm = new GetAccessToken();
 
