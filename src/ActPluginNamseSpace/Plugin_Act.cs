@@ -109,14 +109,14 @@ namespace ActPluginNamseSpace
             // Menus and the tab hooks are registered whether or not a non-empty token is stored.
             if ((actApp.ActFramework.Preferences.UserPreferences.PreferenceExists("EvveTixAccessToken")) && (!string.IsNullOrEmpty(actApp.ActFramework.Preferences.UserPreferences.GetStringValue("EvveTixAccessToken"))))
             {
-                AddMenuitems();
+                AddMenuItems();
                 actApp.ViewLoaded += new ViewEventHandler(Application_ViewLoaded);
                 actApp.ApplicationState.LayoutLoaded += new ActApplicationState.LayoutChangeHandler(ApplicationState_LayoutLoaded);
 
             }
             else
             {
-                AddMenuitems();
+                AddMenuItems();
                 actApp.ViewLoaded += new ViewEventHandler(Application_ViewLoaded);
                 actApp.ApplicationState.LayoutLoaded += new ActApplicationState.LayoutChangeHandler(ApplicationState_LayoutLoaded);
             }
@@ -386,7 +386,7 @@ namespace ActPluginNamseSpace
         #region Menus
 
         /// Help function to Add Menu Items - when it's required to add new menu item - just edit this method.
-        private void AddMenuitems()
+        private void AddMenuItems()
         {
             AddMenuItem(CUSTOM_MENU_URN_EvveTix_ConfigSync, CUSTOM_MENU_TEXT_EvveTixConfig, new CommandHandler(showConfigForm));
             AddMenuItem(CUSTOM_MENU_URN_EvveTix_Sync, CUSTOM_MENU_TEXT_EvveTixSync, new CommandHandler(syncContacts));
